@@ -135,6 +135,7 @@ public class Game
 		bonusesSelected = false;
 		
 		currentDay = 0;
+		currentPlayerId = -1;
 
 		// generate the map
 		map = Map.CreateWorld(worldSize);		
@@ -151,15 +152,22 @@ public class Game
 		StartDay();
 	}
 
+	static public int CastlesToWin {
+		get {
+			// Calculate how many castles you need to win
+			var castlesToWin = map.castles.Count * 60 / 100;
+			if (castlesToWin < 6) {
+				castlesToWin = 6;
+			}
+			if (currentDay >= 50) {
+				castlesToWin = 0;
+			}
+			return castlesToWin;
+		}
+	}
+
 	static void StartDay() {
-		// Calculate how many castles you need to win
-		var castlesToWin = map.castles.Count * 60 / 100;
-		if (castlesToWin < 6) {
-			castlesToWin = 6;
-		}
-		if (currentDay >= 50) {
-			castlesToWin = 0;
-		}
+		var castlesToWin = CastlesToWin;
 		// Check for winners
 		winner = null;
 		foreach(var player in map.players) {

@@ -160,9 +160,9 @@ public class Player {
     for ( int i = 0; i < units; i++ ) {
       Unit u = Unit.Load( data, player, versionNumber );
       // The warlords list is not saved; it is rebuilt from every loaded unit whose Leadership is
-      // above zero.
+      // above zero. A Hero or Commander was already added when it was created.
       if (u.Leadership > 0)
-        player.warlords.Add(u);
+        player.MakeLeader(u);
       if ( i == chief ) {
         player.chiefWarlord = u;
         // Assigning Leadership to itself runs the property setter so the chief's leadership icon
@@ -399,14 +399,16 @@ public class Player {
           best = l;
       }
     }
-    if ( best != null )
-      return;
+    if ( best != null ) {
+      best.leads--;
+      return; }
 
-    if ( chiefWarlord != null && chiefWarlord.leads > 0 && chiefWarlord.range(pos) <= LeadershipRange( chiefWarlord ) )
-      return;
+    if ( chiefWarlord != null && chiefWarlord.leads > 0 && chiefWarlord.range(pos) <= LeadershipRange( chiefWarlord ) ) {
+      chiefWarlord.leads--;
+      return; }
 
     if ( capitol != null && capitol.leads > 0 && capitol.position.rangeToCastle(pos) <= CapitolRange )
-      return;
+      capitol.leads--;
   }
   private int CapitolRange {
     get {

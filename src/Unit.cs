@@ -472,7 +472,8 @@ public class Unit {
 	private void MoveToTile(Tile newTile) {
 		// The mover is created before position changes, so it still sees the old position.
 		UnitMover.Create(this, newTile);
-		position = newTile.position;
+		// A unit in a castle stands at the castle's corner, whichever of its tiles it entered by.
+		position = newTile.IsCastle ? newTile.castle.position : newTile.position;
 		// A castle tile is never Empty here, so a unit entering a castle is placed only through
 		// EnterCastle, not newTile.unit.
 		if(newTile.Empty) {
@@ -924,9 +925,7 @@ public class Unit {
 			// A weaker hit builds up damageTaken; each time it reaches EffectivePower, one member
 			// dies and the excess carries over. Two hits of 2 against power 3 give 4, so one dies
 			// and 1 carries over.
-			damageTaken += effectiveAttackPower;
-			if(damageTaken >= EffectivePower && stack > 0) {
-				damageTaken -= EffectivePower;
+			if(damageTaken + effectiveAttackPower >= EffectivePower && stack > 0) {
 				dead = 1;
 			}
 		} else {

@@ -858,8 +858,14 @@ public class Unlockables
 		}
 
 		// Modify rewards
-		foreach (Reward reward233 in rewards)
+		foreach (Reward reward233 in rewards.ToArray())
 		{
+			// A second rune reward finds none left under its bound once the first took the last.
+			if (reward233.type == RUNE && !AvailiableRune(reward233.amount))
+			{
+				rewards.Remove(reward233);
+				continue;
+			}
 			if (reward233.type == RUNE)
 			{
 				// For runes, amount held the bound; it is replaced by the chosen index. RUNE 10
