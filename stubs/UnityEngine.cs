@@ -258,9 +258,6 @@ namespace UnityEngine {
 				return values;
 			}
 		}
-		// Forgets what was read, so the next call reads the file again.
-		public static void Reload() { values = null; }
-
 		public static string GetString(string key) { return GetString(key, string.Empty); }
 		public static string GetString(string key, string defaultValue) {
 			string v;
