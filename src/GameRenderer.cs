@@ -19,6 +19,7 @@ public class GameRenderer : MonoBehaviour {
 	private Castle castle;
 	private List<Unlockables.Reward> rewards;
 	private bool ended;
+	private bool mapTapped;
 	private int guidedDay;
 	private List<Rect> panels = new List<Rect>();
 	private Rect area;
@@ -118,6 +119,7 @@ public class GameRenderer : MonoBehaviour {
 	/// that can flank the marked tile acts on both. Any other tap drops the selection.
 	/// </summary>
 	void TapTile(Player human, Tile tile) {
+		mapTapped = true;
 		if (selected == null) {
 			castle = null;
 			if (tile.unit != null && tile.unit.side == human) {
@@ -229,6 +231,9 @@ public class GameRenderer : MonoBehaviour {
 			Game.StartNewTurn();
 		}
 
+		// The tap that the map took this frame presses nothing in the panel it opens.
+		GUI.enabled = !mapTapped;
+		mapTapped = false;
 		if (ended) {
 			EndPanel(human);
 		} else if (!Game.bonusesSelected) {
@@ -238,6 +243,7 @@ public class GameRenderer : MonoBehaviour {
 		} else if (selected != null) {
 			UnitPanel();
 		}
+		GUI.enabled = true;
 		BattleGuide.DrawGuide(screenPos);
 	}
 

@@ -286,6 +286,7 @@ namespace UnityEngine {
 	// reports a press for the caption or the point that the host hands it for this frame.
 	public static class GUI {
 		public static Color color = Color.white;
+		public static bool enabled = true;
 		public static GUISkin skin = new GUISkin();
 		internal static List<string> drawn = new List<string>();
 		internal static string click;
@@ -311,6 +312,9 @@ namespace UnityEngine {
 		public static bool Button(Rect position, string text, GUIStyle style) { return Button(position, text); }
 		public static bool Button(Rect position, string text) {
 			Rect r = Record("button", position, text);
+			if (!enabled) {
+				return false;
+			}
 			if (click != null && click == text) {
 				click = null;
 				return true;

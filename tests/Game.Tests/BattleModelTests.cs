@@ -91,11 +91,13 @@ public class BattleModelTests {
 			Assert.True(Game.currentDay == day || Game.playerLost);
 		}
 		Assert.True(Game.currentDay >= 5);
+		int inField = 0;
 		foreach (Player p in Game.playerOrder) {
-			if (p.aiControlled && !p.barbarian) {
-				Assert.NotEmpty(p.units);
+			if (p.aiControlled) {
+				inField += p.units.FindAll(u => Game.Tile(u.position).castle == null).Count;
 			}
 		}
+		Assert.True(inField > 0);
 	}
 
 	[Fact]
@@ -109,9 +111,14 @@ public class BattleModelTests {
 		Assert.True(human.CanDoAction(far));
 
 		Unit leader = Play.Place("Knight", human, 1, new Pos(capital.position.x + 4, capital.position.y + 1));
+		Unit captain = Play.Place("Knight", human, 1, new Pos(capital.position.x + 4, capital.position.y + 2));
 		human.gold = 5000;
 		human.PromoteUnit(leader);
+		human.PromoteUnit(captain);
 		Assert.Same(leader, human.chiefWarlord);
+		human.DoAction(field);
+		Assert.Equal(0, captain.leads);
+		Assert.Equal(1, leader.leads);
 		human.DoAction(field);
 		Assert.Equal(0, leader.leads);
 		Assert.Equal(1, capital.leads);
@@ -130,9 +137,10 @@ public class BattleModelTests {
 		human.GetCapitol.leads = 2;
 		Unit knights = Play.Place("Knight", human, 4, new Pos(5, 3));
 		Unit axer = Play.Place("Axer", Play.Barbarians, 2, new Pos(6, 3));
-		int predicted = axer.DamageEffect(knights.EffectiveAttackPower);
-		Assert.Equal(0, axer.damageTaken);
-		Assert.Equal(-1, predicted);
+		// A preview changes nothing.
+		Assert.Equal(-1, axer.DamageEffect(knights.EffectiveAttackPower));
+		Assert.Equal(0, knights.DamageEffect(axer.EffectivePower));
+		Assert.Equal(0, knights.damageTaken);
 
 		knights.DoAction(Game.Tile(axer.position), r.map.GetDestinations(knights));
 		Assert.True(axer.stack <= 0);

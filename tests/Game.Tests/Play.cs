@@ -26,6 +26,7 @@ static class Play {
 		GameSetup.viewedPage = GameSetup.BASE;
 		GameSetup.infoPopup = false;
 		GameSetup.selectedPlayer = 0;
+		GameSetup.canBill = false;
 		Game.difficultySetting = 0;
 		Game.worldSize = 1;
 		BattleGuide.ResetAll();
@@ -39,8 +40,8 @@ static class Play {
 	/// </summary>
 	public static GameRenderer Battle() {
 		Menu();
-		Host.Command("click New Battle");
-		Host.Command("click Start Battle");
+		Click("New Battle");
+		Click("Start Battle");
 		return Renderer;
 	}
 
