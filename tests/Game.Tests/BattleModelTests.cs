@@ -49,14 +49,12 @@ public class BattleModelTests {
 		Play.Click("Heroic");
 		Play.Click("Start Battle");
 		Play.EndTurn();
-		Play.Click("End Turn");
-		string before = null;
-		for (int i = 0; i < 20000 && before == null; i++) {
+		// The state as the third day starts, before anyone has moved.
+		Host.Command("click End Turn");
+		for (int i = 0; i < 20000 && Game.currentDay == 2; i++) {
 			Host.Frame();
-			if (Game.currentDay == 3) {
-				before = Play.State();
-			}
 		}
+		string before = Play.State();
 		Assert.Equal(1, Play.Human.warlords.Count);
 		Assert.Equal("Hero", Play.Human.warlords[0].data.name);
 
