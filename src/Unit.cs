@@ -922,9 +922,8 @@ public class Unit {
 		// Same damage rules as DamageUnit but without changing anything, so a result can be
 		// previewed. Returns -1 when the hit would wipe out the whole stack.
 		if(effectiveAttackPower < EffectivePower) {
-			// A weaker hit builds up damageTaken; each time it reaches EffectivePower, one member
-			// dies and the excess carries over. Two hits of 2 against power 3 give 4, so one dies
-			// and 1 carries over.
+			// A weaker hit adds to damageTaken; when the sum reaches EffectivePower, one member
+			// dies. A hit of 2 against power 3 with 2 already taken gives 4, so one dies.
 			if(damageTaken + effectiveAttackPower >= EffectivePower && stack > 0) {
 				dead = 1;
 			}
