@@ -145,7 +145,7 @@ public class MenuTests {
 	}
 
 	[Fact]
-	public void TheStoreStandInRefusesBillingAndItsAnswersReachTheShop() {
+	public void ConnectingToTheStoreIsRefusedAndItsAnswersReachTheShop() {
 		Play.Menu();
 		Play.Click("Shop");
 		TextWriter old = Console.Out;

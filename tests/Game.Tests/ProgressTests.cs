@@ -76,22 +76,22 @@ public class ProgressTests {
 	}
 
 	[Fact]
-	public void TheShopListsCrystalItemsThatCanBeBoughtAndStoreItemsOnceTheStoreAnswers() {
+	public void TheShopListsTheCrystalItemsThatCanBeBought() {
 		Play.Menu();
 		Play.Click("Shop");
 		string shop = Play.Screen();
 		Assert.Contains("Unlock Forest Dwellers", shop);
 		Assert.Contains("Unlock Mountain Folk", shop);
-		Assert.DoesNotContain("Unlock Vengful Returned", shop);
+		Assert.DoesNotContain("Unlock Tribal Raiders", shop);
 		Assert.DoesNotContain("15 diamonds", shop);
-		Assert.Contains("Connect to Play Store.", shop);
 
+		// Some items are offered only once the player has enough of something.
 		Unlockables.Instance.crystals = 2500;
-		Shop.Instance.SetSkus(new List<GoogleSkuInfo> { new GoogleSkuInfo { productId = "d1", title = "15 diamonds", price = "$1" } });
+		Unlockables.Instance.HandlePurchase("f1");
+		GameSetup.viewedPage = GameSetup.SHOP;
 		Host.Frame();
 		shop = Play.Screen();
 		Assert.Contains("Unlock Tribal Raiders", shop);
-		Assert.Contains("15 diamonds", shop);
-		Assert.Contains("\"$1\"", shop);
+		Assert.DoesNotContain("Unlock Forest Dwellers", shop);
 	}
 }
