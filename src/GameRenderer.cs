@@ -115,8 +115,9 @@ public class GameRenderer : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// The first tap on a destination marks it and a second tap on it acts; after marking, a tap
-	/// that can flank the marked tile acts on both. Any other tap drops the selection.
+	/// The first tap on a destination marks it and a second tap on it acts; after marking, a tap on
+	/// another destination that can flank the marked tile acts on both. Any other tap drops the
+	/// selection.
 	/// </summary>
 	void TapTile(Player human, Tile tile) {
 		mapTapped = true;
@@ -132,7 +133,7 @@ public class GameRenderer : MonoBehaviour {
 		bool act = marked != null && (tile == marked || (tile.castle != null && tile.castle == marked.castle));
 		if (act) {
 			selected.DoAction(marked, destinations);
-		} else if (marked != null && tile.unit != selected && selected.CanFlankTo(marked, tile)) {
+		} else if (marked != null && tile.unit != selected && destinations.Contains(tile) && selected.CanFlankTo(marked, tile)) {
 			act = true;
 			selected.DoFlankingAction(marked, tile, destinations);
 		} else if (destinations.Contains(tile)) {

@@ -84,11 +84,12 @@ public class BattleModelTests {
 		Host.Command("click Difficulty 4");
 		Host.Command("click New Battle");
 		Play.Click("Start Battle");
-		for (int day = 2; day <= 8 && Game.winner == null && !Game.playerLost; day++) {
+		// A commander holds the human's capital while the human only ends turns.
+		Play.Place("Paladin", Play.Human, 1, Play.Human.GetCapitol.position);
+		for (int day = 2; day <= 8; day++) {
 			Play.EndTurn();
-			Assert.True(Game.currentDay == day || Game.playerLost);
+			Assert.Equal(day, Game.currentDay);
 		}
-		Assert.True(Game.currentDay >= 5);
 		int inField = 0;
 		foreach (Player p in Game.playerOrder) {
 			if (p.aiControlled) {

@@ -72,6 +72,20 @@ public class BattleScreenTests {
 	}
 
 	[Fact]
+	public void AfterMarkingATileATapOnAnEnemyMovesThereAndAttacks() {
+		Play.Battle();
+		Castle capital = Play.Human.GetCapitol;
+		Unit knights = Play.Place("Knight", Play.Human, 4, capital.position);
+		Unit axer = Play.Place("Axer", Play.Barbarians, 1, new Pos(6, 3));
+		Play.TapTile(capital.position);
+		Play.Click("Move Out");
+		Play.TapTile(new Pos(5, 3));
+		Play.TapTile(axer.position);
+		Assert.True(axer.stack <= 0);
+		Assert.Same(knights, Game.Tile(new Pos(5, 3)).unit);
+	}
+
+	[Fact]
 	public void AnUpgradeIsRefusedForGoldThenDone() {
 		Play.Battle();
 		Player human = Play.Human;
