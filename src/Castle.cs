@@ -38,6 +38,7 @@ public class Castle {
 	public static int AT_MAXIMUM_LEVEL=2;
 	public static int CAN_UPGRADE=0;
 	public static int NEED_WALLS=3;
+	public static int NOT_CAPITOL=4;
 public Castle() {
 }
 
@@ -266,7 +267,8 @@ public Castle() {
 		if(barracksUnit!=null)
 			barracksUnit.UpdateGraphics();
 		foreach(Unit u in courtyardUnits)
-			u.UpdateGraphics();
+			if(u!=null)
+				u.UpdateGraphics();
 	}
 
 	public int Tower {get {
@@ -510,9 +512,9 @@ public Castle() {
 	public string ProductionString() {
 		string ps=string.Empty;
 		if(productionProgress+ProductionRate<currentProduction.productionCost) {
-			// Turns remaining rounds up and counts the current turn: cost 10, progress 3 and rate
-			// 2 give 7/2+1 = 4.
-			int sieged=(currentProduction.productionCost-productionProgress)/ProductionRate+1;
+			// Turns remaining are the day starts still needed, rounded up: cost 10, progress 3 and
+			// rate 2 give (7+1)/2 = 4, and progress 4 gives (6+1)/2 = 3.
+			int sieged=(currentProduction.productionCost-productionProgress+ProductionRate-1)/ProductionRate;
 			if(sieged>1)
 				ps=ps+sieged+" Turns";
 			if(sieged==1)
@@ -656,6 +658,15 @@ public Castle() {
 		courtyardUnits.Insert(0,unit);
 		PositionUnits();
 	}
+	/// <summary>
+	/// Puts a loaded unit in its saved courtyard slot. Units load in any order, so a slot before
+	/// it stays empty until its own unit loads.
+	/// </summary>
+	public void EnterCastle(Unit unit,int slot) {
+		while(courtyardUnits.Count<=slot)
+			courtyardUnits.Add(null);
+		courtyardUnits[slot]=unit;
+	}
 	public List<UnitData> ProductionSelection {get {
 		List<UnitData> unique=new List<UnitData>();
 		foreach(UnitData op in productionOptions)
@@ -770,9 +781,11 @@ public Castle() {
 		return CAN_UPGRADE;
 	}}
 	public int UpgradeTower {get {
+		if(side.GetCapitol!=null&&side.GetCapitol!=this)
+			return NOT_CAPITOL;
 		if(side.gold<UpgradeCost)
 			return NOT_ENOUGH_GOLD;
-		if(tower>=3)
+		if(tower>=3||(tower>=1&&side.GetCapitol==null))
 			return AT_MAXIMUM_LEVEL;
 		if(tower>=walls+1)
 			return NEED_WALLS;

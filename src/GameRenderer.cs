@@ -12,6 +12,7 @@ public class GameRenderer : MonoBehaviour {
 	public Map map;
 
 	private static int CHEST_XP = 10;
+	private static float DRAG_PIXELS = 8;
 
 	private Unit selected;
 	private List<Tile> destinations;
@@ -20,6 +21,10 @@ public class GameRenderer : MonoBehaviour {
 	private List<Unlockables.Reward> rewards;
 	private bool ended;
 	private bool mapTapped;
+	private bool pressOnMap;
+	private bool dragging;
+	private Vector2 pressPoint;
+	private Vector3 grabbed;
 	private int guidedDay;
 	private List<Rect> panels = new List<Rect>();
 	private Rect area;
@@ -52,9 +57,23 @@ public class GameRenderer : MonoBehaviour {
 			return;
 		}
 		ShowTurnGuides(current);
+		// Whether a press is the map's is judged where it starts. A press that moves drags the
+		// map, keeping the world point under the finger; one released without moving taps a tile.
 		if (Input.GetMouseButtonDown(0)) {
-			Vector2 p = ToGui(Input.mousePosition);
-			if (!BattleGuide.OverGuide(p, screenPos) && !OverPanel(p)) {
+			pressPoint = ToGui(Input.mousePosition);
+			pressOnMap = !BattleGuide.OverGuide(pressPoint, screenPos) && !OverPanel(pressPoint);
+			dragging = false;
+			grabbed = Camera.main.ScreenToWorldPoint(Input.mousePosition);
+		}
+		if (pressOnMap && Input.GetMouseButton(0)) {
+			dragging = dragging || (ToGui(Input.mousePosition) - pressPoint).magnitude > DRAG_PIXELS;
+			if (dragging) {
+				Camera.main.transform.position += grabbed - Camera.main.ScreenToWorldPoint(Input.mousePosition);
+			}
+		}
+		if (pressOnMap && Input.GetMouseButtonUp(0)) {
+			pressOnMap = false;
+			if (!dragging) {
 				Vector3 w = Camera.main.ScreenToWorldPoint(Input.mousePosition);
 				TapTile(current, map.At((int)Mathf.Floor(w.x / 16), (int)Mathf.Floor(w.y / 16)));
 			}
@@ -179,7 +198,8 @@ public class GameRenderer : MonoBehaviour {
 		castle = null;
 		if (Game.winner != null && !Game.winner.aiControlled) {
 			Unlockables.Instance.NewWin();
-			rewards = Unlockables.Instance.GetWinRewards(Game.difficultySetting, Game.worldSize);
+			// The battle's own size from its map (32, 48, 64 tiles); the smaller tutorial counts as 0.
+			rewards = Unlockables.Instance.GetWinRewards(Game.difficultySetting, map.mapWidth > 32 ? map.mapWidth / 16 - 2 : 0);
 		}
 		// A finished battle cannot be continued.
 		PlayerPrefs.SetString("Game2", string.Empty);
@@ -394,6 +414,8 @@ public class GameRenderer : MonoBehaviour {
 				reason = "at maximum level";
 			} else if (code == Castle.NEED_WALLS) {
 				reason = "needs walls";
+			} else if (code == Castle.NOT_CAPITOL) {
+				reason = "only in the capital";
 			}
 			GUI.Label(Slot(), name + ": " + reason);
 			return false;

@@ -19,6 +19,10 @@ public class GameSetup : MonoBehaviour {
 	public static bool canBill = false;
 	public static List<string> pendingPurchses = new List<string>();
 
+	private float helpScroll;
+	private float helpScrollEnd;
+	private float dragY;
+
 	/// <summary>
 	/// The GUI is drawn at the screen's own size; returns that size.
 	/// </summary>
@@ -58,6 +62,20 @@ public class GameSetup : MonoBehaviour {
 
 	void Update() {
 		Shop.Instance.Update(Time.deltaTime);
+		// A vertical drag scrolls the help page, from its first section at the top to its last
+		// fully on screen.
+		if (viewedPage == HELP && Input.GetMouseButton(0)) {
+			if (!Input.GetMouseButtonDown(0)) {
+				helpScroll += Input.mousePosition.y - dragY;
+			}
+			dragY = Input.mousePosition.y;
+			if (helpScroll > helpScrollEnd) {
+				helpScroll = helpScrollEnd;
+			}
+			if (helpScroll < 0) {
+				helpScroll = 0;
+			}
+		}
 	}
 
 	void OnGUI() {
@@ -75,7 +93,9 @@ public class GameSetup : MonoBehaviour {
 			Shop.Instance.OnGUI(screen, screen.y - 50);
 			GUI.EndGroup();
 		} else if (viewedPage == HELP) {
-			Info.RenderInfo(50, screen.x);
+			GUI.BeginGroup(new Rect(0, 50, screen.x, screen.y - 50));
+			helpScrollEnd = Info.RenderInfo(-helpScroll, screen.x) - (screen.y - 50);
+			GUI.EndGroup();
 		} else if (infoPopup) {
 			InfoPopup(screen);
 		} else {
@@ -110,7 +130,8 @@ public class GameSetup : MonoBehaviour {
 			if (u.CanUnlockPlayerWithCrystal(p)) {
 				GUI.Label(new Rect(x + 230, 40, 250, 48), "Unlock for " + u.RequiredCrystalsToUnlockPlayer(p) + " crystals");
 			}
-			if (GUI.Button(new Rect(x, 200, 224, 30), "Open in Shop")) {
+			// Only the crystal unlock items are on offer with no condition.
+			if (u.CanUnlockPlayerWithCrystal(p) && GUI.Button(new Rect(x, 200, 224, 30), "Open in Shop")) {
 				Shop.Instance.OpenAt("f" + p, 1);
 				viewedPage = SHOP;
 			}
@@ -164,6 +185,10 @@ public class GameSetup : MonoBehaviour {
 					Unlockables.Instance.Wipe();
 				} else {
 					viewedPage = i + 1;
+					if (viewedPage == SHOP) {
+						// The shop opens on its whole list, from the first item.
+						Shop.Instance.OpenAt(null, 0);
+					}
 				}
 			}
 		}

@@ -78,12 +78,13 @@ public class Shop
 
 	public void OpenAt(string product, int focusCount) {
 		this.focusCount = focusCount;
+		startId = 0;
 		int c = 0;
 		if(allPurchases == null) {
 			LoadPurchases();
 		}
 		// This is the position in dictionary enumeration order, the same order that OnGUI walks
-		// allPurchases.Keys. If the product is absent, startId keeps its previous value.
+		// allPurchases.Keys. If the product is absent, the list opens from its first item.
 		foreach(string s in purchases.Keys) {
 			if(s == product) {
 				startId = c;

@@ -92,8 +92,10 @@ public class Unit {
 			if(placement == 2) {
 				c.TowerUnit = unit;
 			}
+			// Placement 3 and up is the courtyard slot, so the courtyard comes back in the saved
+			// order and the same unit defends.
 			if(placement >= 3) {
-				c.EnterCastle(unit);
+				c.EnterCastle(unit, placement - 3);
 			}
 		} else {
 			Game.Tile(unit.position).unit = unit;

@@ -1,6 +1,7 @@
 // Stand-in for the engine's player loop. It builds the two scenes the game expects, runs frames
 // (Awake and Start once, then Update and OnGUI on every live MonoBehaviour) and plays a script of
-// input commands read one a line: frames N, click TEXT, tap X Y, tapworld X Y and screen.
+// input commands read one a line: frames N, click TEXT, tap X Y, tapworld X Y, drag X1 Y1 X2 Y2
+// and screen.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -41,6 +42,8 @@ public static class Host {
 			Tap(new Vector3(float.Parse(words[1]), float.Parse(words[2]), 0));
 		} else if (words[0] == "tapworld") {
 			Tap(Camera.main.WorldToScreenPoint(new Vector3(float.Parse(words[1]), float.Parse(words[2]), 0)));
+		} else if (words[0] == "drag") {
+			Drag(new Vector3(float.Parse(words[1]), float.Parse(words[2]), 0), new Vector3(float.Parse(words[3]), float.Parse(words[4]), 0));
 		} else if (words[0] == "screen") {
 			foreach (string d in GUI.drawn) {
 				Console.WriteLine(d);
@@ -54,13 +57,36 @@ public static class Host {
 		}
 	}
 
+	// A press and release at one point; as in the engine, a GUI button takes it as it ends.
 	static void Tap(Vector3 p) {
-		Input.mousePosition = p;
-		Input.down = true;
+		Press(p);
 		GUI.tap = new Vector2(p.x, Screen.height - p.y);
+		Release();
+		GUI.tap = null;
+	}
+
+	// A press at a that moves in even steps to b and is released there; it presses no button.
+	static void Drag(Vector3 a, Vector3 b) {
+		Press(a);
+		for (int i = 1; i <= 5; i++) {
+			Input.mousePosition = a + (b - a) * (i / 5f);
+			Frame();
+		}
+		Release();
+	}
+
+	static void Press(Vector3 p) {
+		Input.mousePosition = p;
+		Input.down = Input.held = true;
 		Frame();
 		Input.down = false;
-		GUI.tap = null;
+	}
+
+	static void Release() {
+		Input.held = false;
+		Input.up = true;
+		Frame();
+		Input.up = false;
 	}
 
 	// Scene 0 is the menu, scene 1 the intro.

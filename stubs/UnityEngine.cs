@@ -81,11 +81,13 @@ namespace UnityEngine {
 		public static float realtimeSinceStartup { get { return frame * deltaTime; } }
 	}
 
+	// One press of button 0: down on its first frame, held until it ends, up on the frame it ends.
 	public static class Input {
-		internal static bool down;
+		internal static bool down, held, up;
 		public static Vector3 mousePosition;
-		public static bool GetMouseButton(int button) { return down && button == 0; }
+		public static bool GetMouseButton(int button) { return held && button == 0; }
 		public static bool GetMouseButtonDown(int button) { return down && button == 0; }
+		public static bool GetMouseButtonUp(int button) { return up && button == 0; }
 	}
 
 	public static class Application {

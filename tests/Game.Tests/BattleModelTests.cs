@@ -206,7 +206,7 @@ public class BattleModelTests {
 		Castle capital = human.GetCapitol;
 		Assert.Equal("Stabber", capital.CurrentProduction.name);
 		// Level 1 makes 2 a day and a Stabber costs 6 plus one per Stabber owned.
-		Assert.Equal("4 Turns", capital.ProductionString());
+		Assert.Equal("3 Turns", capital.ProductionString());
 		Assert.Equal(7, capital.BuildCost);
 
 		// An advanced unit is paid for with a crystal the first time it is chosen.
@@ -223,7 +223,9 @@ public class BattleModelTests {
 		// The next Stabber joins the one in the courtyard after three more days.
 		capital.SetProduction(UnitData.Of("Stabber"));
 		Play.EndTurn();
+		Assert.Equal("2 Turns", capital.ProductionString());
 		Play.EndTurn();
+		Assert.Equal("x 1", capital.ProductionString());
 		Assert.Equal(1, human.units[0].stack);
 		Play.EndTurn();
 		Assert.Single(human.units);

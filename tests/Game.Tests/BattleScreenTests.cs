@@ -86,6 +86,22 @@ public class BattleScreenTests {
 	}
 
 	[Fact]
+	public void ADragMovesTheMapAndSelectsNothingWhileATapStillSelects() {
+		Play.Battle();
+		Play.Place("Knight", Play.Human, 1, new Pos(5, 3));
+		Vector3 camera = Camera.main.transform.position;
+		// The drag starts on the knight: 300 pixels at 2 pixels a world unit.
+		Host.Command("drag 480 256 180 256");
+		Assert.Equal(camera.x + 150, Camera.main.transform.position.x);
+		Assert.Equal(camera.y, Camera.main.transform.position.y);
+		Host.Frame();
+		Assert.DoesNotContain("Knight x1", Play.Screen());
+		Host.Command("tap 180 256");
+		Host.Frame();
+		Assert.Contains("Knight x1, leadership 0", Play.Screen());
+	}
+
+	[Fact]
 	public void AnUpgradeIsRefusedForGoldThenDone() {
 		Play.Battle();
 		Player human = Play.Human;
@@ -97,6 +113,14 @@ public class BattleScreenTests {
 		Play.Click("Walls 500");
 		Assert.Equal(1, human.GetCapitol.Walls);
 		Assert.Equal(500, human.gold);
+
+		// The tower is raised only in the capital.
+		Castle captured = Play.Barbarians.castles[0];
+		human.AddCastle(captured);
+		Play.Click("Close");
+		Play.TapTile(captured.position);
+		Host.Frame();
+		Assert.Contains("Tower: only in the capital", Play.Screen());
 	}
 
 	[Fact]
@@ -141,7 +165,11 @@ public class BattleScreenTests {
 
 	[Fact]
 	public void AWinPaysOnceAndTheBattleCannotBeContinued() {
-		Play.Battle();
+		Play.Menu();
+		Host.Command("click Difficulty 2");
+		Host.Command("click World Size 2");
+		Host.Command("click New Battle");
+		Play.Click("Start Battle");
 		foreach (Castle c in new List<Castle>(Play.Barbarians.castles)) {
 			Play.Human.AddCastle(c);
 		}
@@ -149,6 +177,9 @@ public class BattleScreenTests {
 		Host.Command("frames 5");
 		Assert.Same(Play.Human, Game.winner);
 		Assert.Equal(1, Unlockables.Instance.Wins);
+		// The tutorial pays as the smallest world, whatever size the menu shows: at difficulty 2
+		// one diamond comes first, where size 2 would pay 5 or 10.
+		Assert.Equal(1, Unlockables.Instance.diamonds);
 		Assert.Equal(string.Empty, PlayerPrefs.GetString("Game2"));
 		string end = Play.Screen();
 		Assert.Contains("Victory!", end);

@@ -54,6 +54,23 @@ public class MenuTests {
 	}
 
 	[Fact]
+	public void OpenInShopShowsTheArmysOwnItemAndTheShopButtonTheWholeList() {
+		Play.Menu();
+		Play.Click("Vengful Returned");
+		Assert.DoesNotContain("Open in Shop", Play.Screen());
+		Play.Click("Mountain Folk");
+		Play.Click("Open in Shop");
+		string shop = Play.Screen();
+		Assert.Contains("Unlock Mountain Folk", shop);
+		Assert.DoesNotContain("Unlock Forest Dwellers", shop);
+		Play.Click("Back");
+		Play.Click("Shop");
+		shop = Play.Screen();
+		Assert.Contains("Unlock Forest Dwellers", shop);
+		Assert.Contains("Unlock Mountain Folk", shop);
+	}
+
+	[Fact]
 	public void AnArmyLevelsUpWithFullXpOrWithCrystals() {
 		Play.Menu();
 		Unlockables u = Unlockables.Instance;
@@ -142,6 +159,33 @@ public class MenuTests {
 		Play.Click("Reset");
 		Assert.Equal(0, Unlockables.Instance.crystals);
 		Assert.Equal(0, Unlockables.Instance.Games);
+	}
+
+	[Fact]
+	public void TheHelpPageIsDraggedToItsLastSectionAndNoFurther() {
+		Play.Menu();
+		Play.Click("Help");
+		string last = "label \"Web units";
+		Assert.Contains(last, Play.Screen());
+		Assert.DoesNotContain(", 444, 764, 36)", Line(Play.Screen(), last));
+		for (int i = 0; i < 5; i++) {
+			Host.Command("drag 400 60 400 460");
+		}
+		Host.Frame();
+		// Its bottom edge is the screen's.
+		Assert.EndsWith(", 444, 764, 36)", Line(Play.Screen(), last));
+		Host.Command("drag 400 60 400 460");
+		Host.Frame();
+		Assert.EndsWith(", 444, 764, 36)", Line(Play.Screen(), last));
+	}
+
+	static string Line(string screen, string start) {
+		foreach (string line in screen.Split('\n')) {
+			if (line.StartsWith(start)) {
+				return line.Trim();
+			}
+		}
+		return null;
 	}
 
 	[Fact]

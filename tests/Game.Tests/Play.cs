@@ -112,7 +112,7 @@ static class Play {
 		foreach (Player p in Game.playerOrder) {
 			s.Add(p.name + " gold " + p.gold + " power " + p.totalPower + " leaders " + p.warlords.Count + " upkeep " + p.TotalUpkeep + " capital " + (p.GetCapitol == null ? "-" : p.GetCapitol.position.x + "," + p.GetCapitol.position.y));
 			foreach (Castle c in p.castles) {
-				s.Add(" castle " + c.position.x + "," + c.position.y + " " + c.Walls + c.Tower + c.Barracks + c.Courtyard + " " + c.CurrentProduction.name + " " + c.productionProgress + " " + c.DefenderCount);
+				s.Add(" castle " + c.position.x + "," + c.position.y + " " + c.Walls + c.Tower + c.Barracks + c.Courtyard + " " + c.CurrentProduction.name + " " + c.productionProgress + " " + c.DefenderCount + " " + (c.Defender == null ? "-" : c.Defender.data.name));
 			}
 			foreach (Unit u in p.units) {
 				s.Add(" unit " + u.data.name + " x" + u.stack + " at " + u.position.x + "," + u.position.y + " lead " + u.Leadership);
