@@ -494,7 +494,8 @@ public Castle() {
 	}}
 	public void InitCity() {
 		productionOptions.Clear();
-		SetProduction(UnitData.Of(side.productionUnits[0]));
+		currentProduction=UnitData.Of(side.productionUnits[0]);
+		productionOptions.Add(currentProduction);
 		// Progress is set one rate short of the unit cost, so the first ProgressProduction call
 		// finishes a unit right away.
 		productionProgress=currentProduction.productionCost-ProductionRate;

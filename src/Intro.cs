@@ -97,9 +97,10 @@ public class Intro : MonoBehaviour {
 		// The 4-second timer and the click only count once the view has settled on its frame.
 		if (!moving) {
 			if (ticker > 4 || Input.GetMouseButton(0)) {
-				// Subtracting keeps any overrun, but time spent panning also accumulates, so the
-				// next frame can advance almost immediately after it settles.
-				ticker -= 4;
+				// A timeout keeps any overrun and a click starts the next timer from zero, but time
+				// spent panning also accumulates, so the next frame can advance almost immediately
+				// after it settles.
+				ticker = ticker > 4 ? ticker - 4 : 0;
 				state++;
 				if (state >= words.Length) {
 					// Stays on the last valid index so the final Update and OnGUI calls before the

@@ -241,10 +241,8 @@ public class Map {
                     tiles[i] = Tile.Open;
                 else if (code == ',')
                 {
-                    // The check compares y with mapWidth, not mapHeight; that bound decides where
-                    // roads may appear. Road and bridge codes on the outer ring become open ground
-                    // or river instead.
-                    if (x > 0 && y > 0 && x < mapWidth - 1 && y < mapWidth - 1)
+                    // Road and bridge codes on the outer ring become open ground or river instead.
+                    if (x > 0 && y > 0 && x < mapWidth - 1 && y < mapHeight - 1)
                         tiles[i] = Tile.Road;
                     else
                         tiles[i] = Tile.Open;
@@ -257,7 +255,7 @@ public class Map {
                     tiles[i] = Tile.River;
                 else if (code == 'b')
                 {
-                    if (x > 0 && y > 0 && x < mapWidth - 1 && y < mapWidth - 1)
+                    if (x > 0 && y > 0 && x < mapWidth - 1 && y < mapHeight - 1)
                         tiles[i] = Tile.Bridge;
                     else
                         tiles[i] = Tile.River;
@@ -402,7 +400,7 @@ public class Map {
                     tiles[i] = Tile.Open;
                 else if (code == ',')
                 {
-                    if (x > 0 && y > 0 && x < mapWidth - 1 && y < mapWidth - 1)
+                    if (x > 0 && y > 0 && x < mapWidth - 1 && y < mapHeight - 1)
                         tiles[i] = Tile.Road;
                     else
                         tiles[i] = Tile.Open;
@@ -415,7 +413,7 @@ public class Map {
                     tiles[i] = Tile.River;
                 else if (code == 'b')
                 {
-                    if (x > 0 && y > 0 && x < mapWidth - 1 && y < mapWidth - 1)
+                    if (x > 0 && y > 0 && x < mapWidth - 1 && y < mapHeight - 1)
                         tiles[i] = Tile.Bridge;
                     else
                         tiles[i] = Tile.River;
@@ -530,8 +528,8 @@ public class Map {
             // River codes 7, 11, 13, 14 and 15 have no entry and fall back to piece 0.
             if (TileIsRiver(i - mapWidth)) code += 1;
             if (TileIsRiver(i + mapWidth)) code += 2;
-            if (TileIsRiver(i - 1)) code += 4;
-            if (TileIsRiver(i + 1)) code += 8;
+            if (i % mapWidth > 0 && TileIsRiver(i - 1)) code += 4;
+            if (i % mapWidth < mapWidth - 1 && TileIsRiver(i + 1)) code += 8;
 
             //	    1
             //	 4  X  8
@@ -557,10 +555,9 @@ public class Map {
 
     bool TileIsRoad(int i)
     {
-        // Index 0 is treated as outside the map, and the upper check lets i equal MapTiles
-        // through, which would read past the end of tiles. Neighbours are found by index, so the
-        // left or right neighbour can wrap onto the next or previous row.
-        if (i <= 0 || i > MapTiles)
+        // Neighbours are found by index, so the left or right neighbour can wrap onto the next
+        // or previous row.
+        if (i < 0 || i >= MapTiles)
             return false;
 
         Tile tile = tiles[i];
@@ -579,8 +576,7 @@ public class Map {
 
     bool TileIsRiver(int i)
     {
-        // Index 0 is treated as outside the map, the same as a negative index.
-        if (i <= 0 || i >= MapTiles)
+        if (i < 0 || i >= MapTiles)
             return false;
 
         Tile tile = tiles[i];

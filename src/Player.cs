@@ -674,7 +674,7 @@ public class Player {
         Castle castle = castles[i];
         if ( gold >= castle.UpgradeCost ) {
           // Each affordable city gets one random upgrade to courtyard, walls or barracks, and the
-          // capitol also gains a tower level. No gold is deducted in this loop.
+          // capitol also gains a tower level. Each setter takes the UpgradeCost itself.
           int upgrade = Random.Range(0, 3);
           if ( capitol == null )
             PromoteCity( castle );

@@ -3,7 +3,7 @@ using UnityEngine;
 public class SaveData {
 	private string[] bits;
 	private int index;
-	private string sd=string.Empty;
+	private string sd;
 
 public SaveData() {
 }
@@ -19,9 +19,7 @@ public SaveData() {
 		return data;
 	}
 	public SaveData Put(string b) {
-		// An empty string passed as the first Put leaves nothing behind, so the separator count
-		// would be off by one.
-		if(sd==string.Empty)
+		if(sd==null)
 			sd=b;
 		else
 			sd=sd+"|"+b;
@@ -35,7 +33,7 @@ public SaveData() {
 	}
 
 	public string Get() {
-		return sd;
+		return sd??string.Empty;
 	}
 
 	public bool LoadBool {get {

@@ -696,9 +696,7 @@ public class Unit {
 		}
 		if(side.SpecialPower == Player.FOREST) {
 			if(Game.Tile(position).IsForest) {
-				// This adds FOREST_BOOST directly, without the duplicate check in GiveBonus.
-				// RefreshOnTurn removes only one copy at a time.
-				bonuses.Add(FOREST_BOOST);
+				GiveBonus(FOREST_BOOST);
 			}
 		}
 	}
@@ -971,7 +969,7 @@ public class Unit {
 			dmgSprite.animationMode = RagePixelSprite.AnimationMode.PlayOnce;
 			dmgSprite.PlayAnimation();
 			dmgSprite.transform.position = new Vector3(position.x*16, position.y*16, 1);
-			Object.Destroy(dmgSprite, 0.7f);
+			Object.Destroy(dmgObject, 0.7f);
 		}
 		
 		if(stack <= 0) {

@@ -150,7 +150,7 @@ public class Unlockables
 
 			if (crystals < 100000)
 			{
-				unlocked += crystals * 10 / 100000;
+				unlocked += crystals * 5 / 100000;
 			}
 			else
 			{
@@ -161,7 +161,7 @@ public class Unlockables
 
 			if (initialGoldBoost < 9000)
 			{
-				unlocked += initialGoldBoost * 20 / 9000;
+				unlocked += initialGoldBoost * 10 / 9000;
 			}
 			else
 			{
@@ -403,7 +403,7 @@ public class Unlockables
 		if (newLevel < MaxLevel)
 		{
 			int xp = RequiredXp(newLevel);
-			if (newLevel > xp)
+			if (playerXp[playerId] >= xp)
 			{
 				playerXp[playerId] -= xp;
 				playerLevels[playerId] += 1;
