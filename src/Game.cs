@@ -201,7 +201,7 @@ public class Game
 		gameSaved = 5f;
 
 		// Refresh players. In turn zero, refresh the order
-		var p = (Player)null;
+		Player p = null;
 		++currentDay;
 		foreach(var player in map.players) {
 			player.RefreshOnDay();

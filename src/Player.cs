@@ -655,8 +655,7 @@ public class Player {
             }
           }
           if ( bestDestination != null ) {
-            Tile destination = bestDestination;
-            unit.DoAction( destination, destinations );
+            unit.DoAction( bestDestination, destinations );
             unit.DidAction();
             didSomething = true;
             if (groupUp != null && unit.Leadership > 0 && groupUp.range( unit.position) <= 5 )
@@ -720,16 +719,16 @@ public class Player {
   }
 
   public void EternalDragon( string eternalUnit ) {
-    Castle higherProgress = null;
+    Castle leastProgress = null;
     foreach( Castle castle in castles ) {
       // Among the castles producing the named unit, the one with the least progress is picked, and
       // a full build cost is added to it.
       if (castle.CurrentProduction.name == eternalUnit ) {
-        if (higherProgress == null || higherProgress.productionProgress > castle.productionProgress)
-          higherProgress = castle;
+        if (leastProgress == null || leastProgress.productionProgress > castle.productionProgress)
+          leastProgress = castle;
       }
     }
-    if (higherProgress != null)
-      higherProgress.productionProgress += higherProgress.BuildCost;
+    if (leastProgress != null)
+      leastProgress.productionProgress += leastProgress.BuildCost;
   }
 }

@@ -374,8 +374,7 @@ public class Unit {
 					acted = false;
 				}
 				if(newUnit != null) {
-					Unit nu = CreateUnit(UnitData.Of(newUnit), side, 1, destination.position);
-					destination.unit = nu;
+					destination.unit = CreateUnit(UnitData.Of(newUnit), side, 1, destination.position);
 					destination.unit.UpdateGraphics();
 				}
 			}
@@ -809,9 +808,7 @@ public class Unit {
 	}
 	
 	public string PowerToString() {
-		string r = "";
-		
-		r = EffectiveAttackPower.ToString();
+		string r = EffectiveAttackPower.ToString();
 		
 		int lb = side.GetLeadershipBonus(position);
 		
