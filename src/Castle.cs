@@ -101,9 +101,9 @@ public Castle() {
 	/// together; the castle object itself must already exist on the tile at the saved position.
 	/// </summary>
 	public static Castle Load(SaveData data,Player player,int versionNumber) {
-		int Xp=data.LoadInt;
-		int Yp=data.LoadInt;
-		Pos castlePos=new Pos(Xp,Yp);
+		int x=data.LoadInt;
+		int y=data.LoadInt;
+		Pos castlePos=new Pos(x,y);
 		Castle c=Game.Tile(castlePos).castle;
 		c.side=player;
 		c.position=castlePos;
@@ -515,11 +515,11 @@ public Castle() {
 		if(productionProgress+ProductionRate<currentProduction.productionCost) {
 			// Turns remaining are the day starts still needed, rounded up: cost 10, progress 3 and
 			// rate 2 give (7+1)/2 = 4, and progress 4 gives (6+1)/2 = 3.
-			int sieged=(currentProduction.productionCost-productionProgress+ProductionRate-1)/ProductionRate;
-			if(sieged>1)
-				ps=ps+sieged+" Turns";
-			if(sieged==1)
-				ps=ps+sieged+" Turn";
+			int turns=(currentProduction.productionCost-productionProgress+ProductionRate-1)/ProductionRate;
+			if(turns>1)
+				ps=ps+turns+" Turns";
+			if(turns==1)
+				ps=ps+turns+" Turn";
 		}
 		else {
 			int stack=(productionProgress+ProductionRate)/currentProduction.productionCost;

@@ -56,8 +56,8 @@ public class Intro : MonoBehaviour {
 		float ty2 = ty1 + target.height;
 
 		Vector2 p1 = new Vector2(x1, y1);
-		// The size is stored with a negated height, and line 88 undoes that negation when
-		// rebuilding the rect.
+		// The size is stored with a negated height, and the y2 line below undoes that negation
+		// when rebuilding the rect.
 		Vector2 d1 = new Vector2(x2 - x1, y1 - y2);
 		Vector2 p2 = new Vector2(tx1, ty1);
 		Vector2 d2 = new Vector2(tx2 - tx1, ty1 - ty2);

@@ -326,8 +326,8 @@ public class Map {
             }
 
             // Randomly select a player
-            int playerId = Random.Range(0, playersLeft.Count);
-            int realId = playersLeft[playerId];
+            int playerIndex = Random.Range(0, playersLeft.Count);
+            int realId = playersLeft[playerIndex];
             // The human player always takes the player chosen in setup, while the random pick
             // stays unused; removing that id keeps the AI players from getting the same one.
             if (i == 0) realId = GameSetup.selectedPlayer;
