@@ -100,20 +100,20 @@ public class Unlockables
 
 		// Each value is prefixed with a pipe, so [0, 12] becomes "|0|12". Load skips the empty
 		// piece before the first pipe.
-		string saveString = "";
+		string scoreString = "";
 		foreach (int value in scoreGraph)
 		{
-			saveString += "|" + value;
+			scoreString += "|" + value;
 		}
 
-		string saveString2 = "";
-		foreach (int value2 in powerGraph)
+		string powerString = "";
+		foreach (int value in powerGraph)
 		{
-			saveString2 += "|" + value2;
+			powerString += "|" + value;
 		}
 
-		PlayerPrefs.SetString("Graph", saveString);
-		PlayerPrefs.SetString("Power", saveString2);
+		PlayerPrefs.SetString("Graph", scoreString);
+		PlayerPrefs.SetString("Power", powerString);
 		PlayerPrefs.Save();
 	}
 
@@ -133,9 +133,9 @@ public class Unlockables
 				}
 			}
 
-			foreach (bool r2 in runesPurchased)
+			foreach (bool r in runesPurchased)
 			{
-				if (r2)
+				if (r)
 				{
 					unlocked++;
 				}
@@ -455,7 +455,7 @@ public class Unlockables
 
 	public float xpRatio(int playerId)
 	{
-		return (float)playerXp[playerId] / (float)RequiredXp(playerLevels[playerId]);
+		return (float)playerXp[playerId] / RequiredXp(playerLevels[playerId]);
 	}
 
 	/// <summary>
@@ -818,9 +818,9 @@ public class Unlockables
 			}
 			else if (rewardCount > 0)
 			{
-				Reward reward2 = pool[Random.Range(0, pool.Count)];
-				rewards.Add(reward2);
-				pool.Remove(reward2);
+				Reward reward = pool[Random.Range(0, pool.Count)];
+				rewards.Add(reward);
+				pool.Remove(reward);
 				rewardCount--;
 			}
 		}
@@ -828,64 +828,64 @@ public class Unlockables
 		// The reward bonus and the LEGACY rune each add one extra draw, on top of the two below.
 		if (Game.reward && rewardCount > 0)
 		{
-			Reward reward3 = pool[Random.Range(0, pool.Count)];
-			rewards.Add(reward3);
-			pool.Remove(reward3);
+			Reward reward = pool[Random.Range(0, pool.Count)];
+			rewards.Add(reward);
+			pool.Remove(reward);
 			rewardCount--;
 		}
 
 		if (HasRune(LEGACY) && rewardCount > 0)
 		{
-			Reward reward32 = pool[Random.Range(0, pool.Count)];
-			rewards.Add(reward32);
-			pool.Remove(reward32);
+			Reward reward = pool[Random.Range(0, pool.Count)];
+			rewards.Add(reward);
+			pool.Remove(reward);
 			rewardCount--;
 		}
 
 		if (rewardCount > 0)
 		{
-			Reward reward22 = pool[Random.Range(0, pool.Count)];
-			rewards.Add(reward22);
-			pool.Remove(reward22);
+			Reward reward = pool[Random.Range(0, pool.Count)];
+			rewards.Add(reward);
+			pool.Remove(reward);
 			rewardCount--;
 		}
 
 		if (rewardCount > 0)
 		{
-			Reward reward23 = pool[Random.Range(0, pool.Count)];
-			rewards.Add(reward23);
-			pool.Remove(reward23);
+			Reward reward = pool[Random.Range(0, pool.Count)];
+			rewards.Add(reward);
+			pool.Remove(reward);
 		}
 
 		// Modify rewards
-		foreach (Reward reward233 in rewards.ToArray())
+		foreach (Reward reward in rewards.ToArray())
 		{
 			// A second rune reward finds none left under its bound once the first took the last.
-			if (reward233.type == RUNE && !AvailiableRune(reward233.amount))
+			if (reward.type == RUNE && !AvailiableRune(reward.amount))
 			{
-				rewards.Remove(reward233);
+				rewards.Remove(reward);
 				continue;
 			}
-			if (reward233.type == RUNE)
+			if (reward.type == RUNE)
 			{
 				// For runes, amount held the bound; it is replaced by the chosen index. RUNE 10
 				// becomes some locked index from 0 to 9.
-				reward233.amount = FindNewRune(reward233.amount);
+				reward.amount = FindNewRune(reward.amount);
 			}
 
-			if (reward233.type == CRYSTAL ||
-				reward233.type == DIAMOND ||
-				reward233.type == GOLD ||
-				reward233.type == XP)
+			if (reward.type == CRYSTAL ||
+				reward.type == DIAMOND ||
+				reward.type == GOLD ||
+				reward.type == XP)
 			{
 				// Map size 2 multiplies numeric rewards by 5 before the crystal-size roll.
 				if (mapSize == 2)
 				{
-					reward233.amount *= 5;
+					reward.amount *= 5;
 				}
 			}
 
-			if (reward233.type == CRYSTAL)
+			if (reward.type == CRYSTAL)
 			{
 				// Crystals roll a size: group 1 becomes BIG at ×5, and group 2 (only with giant
 				// unlocked) becomes GIANT at ×10. Crystal 5 on map size 2 rolled big pays 125.
@@ -901,52 +901,52 @@ public class Unlockables
 
 				if (group == 1)
 				{
-					reward233.type = BIG_CRYSTAL;
-					reward233.amount *= 5;
+					reward.type = BIG_CRYSTAL;
+					reward.amount *= 5;
 				}
 
 				if (group == 2)
 				{
-					reward233.type = GIANT_CRYSTAL;
-					reward233.amount *= 10;
+					reward.type = GIANT_CRYSTAL;
+					reward.amount *= 10;
 				}
 			}
 
 			// Give reward
-			if (reward233.type == CRYSTAL)
+			if (reward.type == CRYSTAL)
 			{
-				crystals += reward233.amount;
+				crystals += reward.amount;
 			}
 
-			if (reward233.type == BIG_CRYSTAL)
+			if (reward.type == BIG_CRYSTAL)
 			{
-				crystals += reward233.amount;
+				crystals += reward.amount;
 			}
 
-			if (reward233.type == GIANT_CRYSTAL)
+			if (reward.type == GIANT_CRYSTAL)
 			{
-				crystals += reward233.amount;
+				crystals += reward.amount;
 			}
 
-			if (reward233.type == XP)
+			if (reward.type == XP)
 			{
 				// XP goes to the winning player's id.
-				playerXp[Game.winner.playerId] += reward233.amount;
+				playerXp[Game.winner.playerId] += reward.amount;
 			}
 
-			if (reward233.type == DIAMOND)
+			if (reward.type == DIAMOND)
 			{
-				diamonds += reward233.amount;
+				diamonds += reward.amount;
 			}
 
-			if (reward233.type == RUNE)
+			if (reward.type == RUNE)
 			{
-				runesUnlocked[reward233.amount] = true;
+				runesUnlocked[reward.amount] = true;
 			}
 
-			if (reward233.type == GOLD)
+			if (reward.type == GOLD)
 			{
-				initialGoldBoost += reward233.amount;
+				initialGoldBoost += reward.amount;
 			}
 		}
 
@@ -1116,13 +1116,13 @@ public class Unlockables
 
 		try
 		{
-			string graph2 = PlayerPrefs.GetString("Power", "|0");
-			string[] values2 = graph2.Split('|');
+			string graph = PlayerPrefs.GetString("Power", "|0");
+			string[] values = graph.Split('|');
 			powerGraph = new List<int>();
 
-			for (int i2 = 1; i2 < values2.Length; i2++)
+			for (int i = 1; i < values.Length; i++)
 			{
-				powerGraph.Add(int.Parse(values2[i2]));
+				powerGraph.Add(int.Parse(values[i]));
 			}
 		}
 		catch (System.Exception)
@@ -1141,39 +1141,39 @@ public class Unlockables
 		SaveData saveData = SaveData.Load(save);
 
 		int playerCount = saveData.LoadInt;
-		for (int i3 = 0; i3 < playerCount; i3++)
+		for (int i = 0; i < playerCount; i++)
 		{
-			playerLevels[i3] = saveData.LoadInt;
-			playerXp[i3] = saveData.LoadInt;
+			playerLevels[i] = saveData.LoadInt;
+			playerXp[i] = saveData.LoadInt;
 		}
 
 		int runeCount = saveData.LoadInt;
-		for (int i4 = 0; i4 < runeCount; i4++)
+		for (int i = 0; i < runeCount; i++)
 		{
 			int status = saveData.LoadInt;
 			if (status == 0)
 			{
-				runesUnlocked[i4] = false;
-				runesPurchased[i4] = false;
+				runesUnlocked[i] = false;
+				runesPurchased[i] = false;
 			}
 
 			if (status == 1)
 			{
-				runesUnlocked[i4] = true;
-				runesPurchased[i4] = false;
+				runesUnlocked[i] = true;
+				runesPurchased[i] = false;
 			}
 
 			if (status == 2)
 			{
-				runesUnlocked[i4] = true;
-				runesPurchased[i4] = true;
+				runesUnlocked[i] = true;
+				runesPurchased[i] = true;
 			}
 
 			if (status == 3)
 			{
-				runesUnlocked[i4] = true;
-				runesPurchased[i4] = true;
-				activeRunes.Add(i4);
+				runesUnlocked[i] = true;
+				runesPurchased[i] = true;
+				activeRunes.Add(i);
 			}
 		}
 
